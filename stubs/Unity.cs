@@ -1,0 +1,71 @@
+// Stand-in for Unity's API (UnityEngine): only the members the mod calls, so it builds and runs
+// outside the game.
+using System;
+
+namespace UnityEngine
+{
+    public struct Vector2
+    {
+        public float x, y;
+
+        public Vector2(float x, float y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+
+    public struct Rect
+    {
+        public float x, y, width, height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+    }
+
+    public struct Color
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a = 1f)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static Color gray => new(0.5f, 0.5f, 0.5f);
+        public static Color white => new(1f, 1f, 1f);
+    }
+
+    public static class GUI
+    {
+        public static Color color = Color.white;
+    }
+
+    public static class Mathf
+    {
+        public static int RoundToInt(float f) => (int)Math.Round(f);
+    }
+
+    public class Event
+    {
+        /// <summary>The event being handled; the host sets it while it passes a key press on.</summary>
+        public static Event current;
+
+        public bool used;
+
+        public void Use() => used = true;
+    }
+
+    public class Texture2D
+    {
+        public string name;
+    }
+}
