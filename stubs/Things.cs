@@ -243,10 +243,7 @@ namespace RimWorld
     {
         Unstored,
         Low,
-        Normal,
-        Preferred,
-        Important,
-        Critical
+        Normal
     }
 
     public static class StoreUtility

@@ -116,9 +116,7 @@ namespace Verse
 
     public enum GameFont
     {
-        Tiny,
-        Small,
-        Medium
+        Small
     }
 
     public static class Text

@@ -30,18 +30,10 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b, a;
+        public float r, g, b;
 
-        public Color(float r, float g, float b, float a = 1f)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
-
-        public static Color gray => new(0.5f, 0.5f, 0.5f);
-        public static Color white => new(1f, 1f, 1f);
+        public static Color gray => new() { r = 0.5f, g = 0.5f, b = 0.5f };
+        public static Color white => new() { r = 1f, g = 1f, b = 1f };
     }
 
     public static class GUI
