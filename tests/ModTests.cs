@@ -34,7 +34,7 @@ public class ModTests
 
     private string Inventory => string.Join(", ", pawn.inventory.innerContainer.Select(thing => thing.LabelCap));
 
-    private Window OpenAmountDialog()
+    private Window OpenListAndClickFirstButton()
     {
         pawn.GetGizmos().OfType<Command_Action>().Single().action();
         Window list = Find.WindowStack.Top;
@@ -89,7 +89,7 @@ public class ModTests
         Carry(2, "parka", layer: "shell");
         pawn.equipment.AddEquipment((ThingWithComps)ThingMaker.MakeThing(new ThingDef { label = "knife", IsWeapon = true }));
         pawn.apparel.Wear((Apparel)ThingMaker.MakeThing(new ThingDef { label = "duster", apparelLayer = "shell" }));
-        OpenAmountDialog();
+        OpenListAndClickFirstButton();
         Draw(click: 1);
         Assert.Equal("Revolver", pawn.equipment.Primary.LabelCap);
         Assert.Equal("Parka", pawn.apparel.WornApparel.Single().LabelCap);
@@ -104,7 +104,7 @@ public class ModTests
     public void AmountDialogDropsTheChosenCountAndTheListReturns()
     {
         Carry(10, "steel");
-        Window list = OpenAmountDialog();
+        Window list = OpenListAndClickFirstButton();
         Assert.Contains("label 10 / 10", Draw(slider: 4));
         Assert.Contains("label 4 / 10", Draw(click: 2));
         Assert.Equal(("Steel x6", "Steel x4"), (Inventory, map.things.Single().LabelCap));
@@ -115,7 +115,7 @@ public class ModTests
     public void HaulOrdersAHaulJobToTheStockpile()
     {
         Carry(10, "steel");
-        OpenAmountDialog();
+        OpenListAndClickFirstButton();
         Draw(slider: 4);
         Draw(click: 1);
         Assert.Equal("HaulToCell Steel x4 to (8, 0, 0), count 4", pawn.jobs.curJob.ToString());
@@ -127,7 +127,7 @@ public class ModTests
     {
         Thing steel = Carry(10, "steel");
         steel.forbidden = true;
-        OpenAmountDialog();
+        OpenListAndClickFirstButton();
         Draw(click: 2);
         Assert.Equal((new IntVec3(4, 0, 4), false), (map.things.Single().Position, steel.forbidden));
         Assert.Equal("Drop at (4, 0, 4)", SoundStarter.Played.Single());
@@ -139,7 +139,7 @@ public class ModTests
     {
         map.stockpileCells.Clear();
         Carry(10, "steel").forbidden = true;
-        OpenAmountDialog();
+        OpenListAndClickFirstButton();
         Draw(click: 1);
         Assert.Equal("No storage for this.", Messages.Recorded.Single());
         Assert.False(map.things.Single().forbidden);
@@ -156,7 +156,7 @@ public class ModTests
             map.things.Add(new Thing(new ThingDef()) { Position = new IntVec3(cell / 9, 0, cell % 9) });
         }
         Carry(10, "steel");
-        OpenAmountDialog();
+        OpenListAndClickFirstButton();
         Draw(slider: 4);
         Draw(click: button);
         Assert.Equal("Steel x10", Inventory);
@@ -168,7 +168,7 @@ public class ModTests
     public void CancelAndEscapeCloseTheAmountDialogAndChangeNothing()
     {
         Carry(10, "steel");
-        Window list = OpenAmountDialog();
+        Window list = OpenListAndClickFirstButton();
         Draw(click: 3);
         Assert.Same(list, Find.WindowStack.Top);
         Draw(click: 1);
