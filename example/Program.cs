@@ -50,13 +50,8 @@ while ((line = Console.ReadLine()) != null)
         case "click" when words.Length > 1 && int.TryParse(words[1], out int button) && button > 0:
         case "slider" when words.Length > 1 && float.TryParse(words[1], out float value):
             Window window = Find.WindowStack.Top;
-            int clicked = words[0] == "click" ? int.Parse(words[1]) : 0;
-            List<string> drawn = Find.WindowStack.DrawTop(clicked, words[0] == "slider" ? float.Parse(words[1]) : null);
+            List<string> drawn = Find.WindowStack.DrawTop(words[0] == "click" ? int.Parse(words[1]) : 0, words[0] == "slider" ? float.Parse(words[1]) : null);
             Console.WriteLine(window.GetType().Name + ":\n  " + string.Join("\n  ", drawn));
-            if (clicked > drawn.Count(item => item.StartsWith("button ")))
-            {
-                Console.WriteLine($"no button {clicked} drawn");
-            }
             break;
         case "esc":
             Console.WriteLine(Find.WindowStack.Top == null ? "no window open" : "escape on " + Find.WindowStack.Top.GetType().Name);

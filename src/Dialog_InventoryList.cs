@@ -172,7 +172,7 @@ namespace InventoryManagementCommand
             }
             // If no nearby cell accepts the thing, it goes back into the inventory and no haul is
             // ordered. Both inner paths return.
-            if (!GenPlace.TryPlaceThing(target, owningPawn.Position, owningPawn.Map, ThingPlaceMode.Near))
+            if (!GenPlace.TryPlaceThing(target, owningPawn.Position, owningPawn.Map, ThingPlaceMode.Near, out Thing placed))
             {
                 if (!owningPawn.inventory.innerContainer.TryAdd(target))
                 {
@@ -180,6 +180,7 @@ namespace InventoryManagementCommand
                 }
                 return;
             }
+            target = placed;
 
             // The placed thing is unforbidden so the haul job can pick it up.
             target.SetForbidden(false, false);
@@ -275,10 +276,10 @@ namespace InventoryManagementCommand
                     return;
                 }
             }
-            if (GenPlace.TryPlaceThing(target, owningPawn.Position, owningPawn.Map, ThingPlaceMode.Near))
+            if (GenPlace.TryPlaceThing(target, owningPawn.Position, owningPawn.Map, ThingPlaceMode.Near, out Thing placed))
             {
-                target.SetForbidden(false, false);
-                target.def.soundDrop?.PlayOneShot(new TargetInfo(target.Position, owningPawn.Map));
+                placed.SetForbidden(false, false);
+                placed.def.soundDrop?.PlayOneShot(new TargetInfo(placed.Position, owningPawn.Map));
             }
             else
             {

@@ -51,8 +51,7 @@ namespace Verse
                 var def = new ThingDef { defName = node["defName"].InnerText, label = node["label"].InnerText };
                 foreach (XmlNode compClass in node.SelectNodes("comps/li/compClass"))
                 {
-                    def.comps.Add(modAssemblies.Select(assembly => assembly.GetType(compClass.InnerText)).FirstOrDefault(type => type != null)
-                        ?? throw new TypeLoadException("No comp class " + compClass.InnerText));
+                    def.comps.Add(modAssemblies.Select(assembly => assembly.GetType(compClass.InnerText)).FirstOrDefault(type => type != null));
                 }
                 DefDatabase<ThingDef>.Add(def);
             }

@@ -55,7 +55,7 @@ namespace Verse
         public bool TryDropEquipment(ThingWithComps equipment, out ThingWithComps resultingEquipment, IntVec3 position)
         {
             resultingEquipment = null;
-            if (equipment != Primary || !GenPlace.TryPlaceThing(equipment, position, pawn.Map, ThingPlaceMode.Near))
+            if (equipment != Primary || !GenPlace.TryPlaceThing(equipment, position, pawn.Map, ThingPlaceMode.Near, out _))
             {
                 return false;
             }
@@ -90,7 +90,7 @@ namespace RimWorld
                 WornApparel.Remove(worn);
                 if (dropReplacedApparel)
                 {
-                    GenPlace.TryPlaceThing(worn, pawn.Position, pawn.Map, ThingPlaceMode.Near);
+                    GenPlace.TryPlaceThing(worn, pawn.Position, pawn.Map, ThingPlaceMode.Near, out _);
                 }
             }
             WornApparel.Add(newApparel);

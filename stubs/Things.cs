@@ -214,8 +214,15 @@ namespace Verse
 
     public static class GenPlace
     {
-        public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
+        /// <summary>Merges into a stack of the same def on the center cell, else takes the nearest free cell.</summary>
+        public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode, out Thing lastResultingThing)
         {
+            lastResultingThing = map.things.FirstOrDefault(stack => stack.def == thing.def && stack.Position.Equals(center)) ?? thing;
+            if (lastResultingThing != thing)
+            {
+                lastResultingThing.stackCount += thing.stackCount;
+                return true;
+            }
             if (!map.TryFindNearestFreeCell(center, cell => true, out IntVec3 cell))
             {
                 return false;

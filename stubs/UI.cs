@@ -42,8 +42,7 @@ namespace Verse
 
         public bool TryRemove(Window window) => Windows.Remove(window);
 
-        /// <summary>Draws the top window inside its 18-pixel margin, clicking button number click
-        /// (from 1) and moving the slider to slider when given; returns what was drawn.</summary>
+        /// <summary>Draws the top window, clicking button click (from 1) and setting the slider if given.</summary>
         public List<string> DrawTop(int click = 0, float? slider = null)
         {
             Window window = Top;
@@ -181,7 +180,7 @@ namespace Verse
         public static void Message(string text, MessageTypeDef def, bool historical = true)
         {
             Recorded.Add(text);
-            Console.WriteLine($"message ({def.defName}): {text}");
+            Console.WriteLine("message: " + text);
         }
     }
 }

@@ -30,10 +30,7 @@ namespace UnityEngine
 
     public struct Color
     {
-        public float r, g, b;
-
-        public static Color gray => new() { r = 0.5f, g = 0.5f, b = 0.5f };
-        public static Color white => new() { r = 1f, g = 1f, b = 1f };
+        public static Color gray, white;
     }
 
     public static class GUI

@@ -111,14 +111,20 @@ public class ModTests
         Assert.NotSame(list, Find.WindowStack.Top);
     }
 
-    [Fact]
-    public void HaulOrdersAHaulJobToTheStockpile()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(5)]
+    public void HaulOrdersAHaulJobToTheStockpile(int onGround)
     {
-        Carry(10, "steel");
+        Thing steel = Carry(10, "steel");
+        if (onGround > 0)
+        {
+            map.things.Add(new Thing(steel.def) { stackCount = onGround, Position = pawn.Position });
+        }
         OpenListAndClickFirstButton();
         Draw(slider: 4);
         Draw(click: 1);
-        Assert.Equal("HaulToCell Steel x4 to (8, 0, 0), count 4", pawn.jobs.curJob.ToString());
+        Assert.Equal($"HaulToCell Steel x{4 + onGround} to (8, 0, 0), count {4 + onGround}", pawn.jobs.curJob.ToString());
         Assert.Equal("Steel x6", Inventory);
     }
 
