@@ -36,8 +36,8 @@ namespace InventoryManagementCommand
 
             Command_Action command = new()
             {
-                defaultLabel = (string)"InventoryManagementCommand.Command".Translate(),
-                defaultDesc = (string)"InventoryManagementCommand.CommandDesc".Translate(),
+                defaultLabel = "InventoryManagementCommand.Command".Translate(),
+                defaultDesc = "InventoryManagementCommand.CommandDesc".Translate(),
                 icon = TexCommand.DropCarriedPawn,
                 action = delegate
                 {
