@@ -63,11 +63,7 @@ namespace InventoryManagementCommand
             Rect sliderRect = new(95f, sliderY, inRect.width - 115f, 30f);
             // The slider returns a float, and rounding snaps it to whole units, so 3.6 becomes 4.
             // With a stack of 1, the range is 1 to 1.
-            int newDropCount = Mathf.RoundToInt(Widgets.HorizontalSlider(sliderRect, dropCount, 1, item.stackCount, middleAlignment: true));
-            if (newDropCount != dropCount)
-            {
-                dropCount = newDropCount;
-            }
+            dropCount = Mathf.RoundToInt(Widgets.HorizontalSlider(sliderRect, dropCount, 1, item.stackCount, middleAlignment: true));
             float buttonHeight = 44f;
             float buttonSpacing = 8f;
             float buttonY = sliderY + 55f;
